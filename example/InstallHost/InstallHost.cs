@@ -24,6 +24,7 @@ namespace InstallHost
             string phase = args[0].ToLowerInvariant();
             string assemblyPath = Path.GetFullPath(args[1]);
             string statePath = assemblyPath + ".InstallState";
+            string[] parameters = args.Skip(2).ToArray();
             BinaryFormatter formatter = new BinaryFormatter();
             IDictionary state = new Hashtable();
             if (File.Exists(statePath))
@@ -41,7 +42,7 @@ namespace InstallHost
                     if (type.IsAbstract || !typeof(Installer).IsAssignableFrom(type) || runInstaller == null || !runInstaller.RunInstaller)
                         continue;
                     Installer installer = (Installer)Activator.CreateInstance(type);
-                    installer.Context = new InstallContext(null, args.Skip(2).ToArray());
+                    installer.Context = new InstallContext(null, parameters);
                     Console.WriteLine("  " + type.FullName);
                     switch (phase)
                     {
