@@ -21,8 +21,10 @@ public class TrustInstallerTests : IDisposable
     public void Dispose() => Registry.LocalMachine.DeleteSubKeyTree(PluginKey, false);
 
     [Fact]
-    public void InstallWritesDirectoryAndUninstallDeletesKey()
+    public void InstallWritesDirectoryAndUninstallDeletesOnlyThatValue()
     {
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(PluginKey))
+            key.SetValue("Other", "kept");
         var state = new Hashtable();
         Installer("pluginDirectory=/opt/plugins").Install(state);
         using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PluginKey))
@@ -30,7 +32,15 @@ public class TrustInstallerTests : IDisposable
         Assert.Equal("/opt/plugins", state["pluginKey"]);
 
         Installer("pluginDirectory=/opt/plugins").Uninstall(state);
-        Assert.Null(Registry.LocalMachine.OpenSubKey(PluginKey));
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(PluginKey))
+        {
+            Assert.Null(key.GetValue("PluginDirectory"));
+            Assert.Equal("kept", key.GetValue("Other"));
+        }
+
+        // An uninstall after the key was removed does not fail.
+        Registry.LocalMachine.DeleteSubKeyTree(PluginKey);
+        Installer("pluginDirectory=/opt/plugins").Uninstall(state);
     }
 
     [Theory]

@@ -46,10 +46,10 @@ namespace InclusionListCustomActions
             {
                 // CreateSubKey opens the key if it already exists; writing under LocalMachine
                 // needs administrator rights.
-                RegistryKey key = Registry.LocalMachine.CreateSubKey(msfRegKey);
-                key.SetValue("PluginDirectory", pluginDir);
-                // Uninstall deletes the key only when this entry exists, so it is saved only when
-                // a directory was actually written.
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(msfRegKey))
+                    key.SetValue("PluginDirectory", pluginDir);
+                // Rollback and Uninstall delete the value only when this entry exists, so it is saved
+                // only when a directory was actually written.
                 stateSaver.Add("pluginKey", pluginDir);
             }
 
@@ -63,7 +63,12 @@ namespace InclusionListCustomActions
 
         public override void Rollback(IDictionary savedState)
         {
-            
+            // Undoes Install: the same value is deleted as at Uninstall.
+            if (!string.IsNullOrEmpty((string)savedState["pluginKey"]))
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(msfRegKey, true))
+                    key?.DeleteValue("PluginDirectory", false);
+            }
             base.Rollback(savedState);
         }
 
@@ -74,9 +79,10 @@ namespace InclusionListCustomActions
             if (!string.IsNullOrEmpty((string)savedState["pluginKey"]))
             {
                 RegistryKey baseKey = Registry.LocalMachine;
-                // DeleteSubKey throws if the key is missing or still has subkeys, so uninstall
-                // fails in either case.
-                baseKey.DeleteSubKey(msfRegKey);
+                // Only the PluginDirectory value is deleted: the key is shared and keeps its other
+                // values and subkeys, and a key or value that is already gone is left as it is.
+                using (RegistryKey key = baseKey.OpenSubKey(msfRegKey, true))
+                    key?.DeleteValue("PluginDirectory", false);
             }
 
             base.Uninstall(savedState);
