@@ -62,11 +62,14 @@ public class PathUpdateTests : IDisposable
     }
 
     [Fact]
-    public void UninstallTakesDirectoryOutOfPath()
+    public void UninstallTakesOutOnlyTheDirectoryInstallAdded()
     {
+        const string PathWithDirectory = "/usr/bin;/opt/plugins;/bin";
+        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(EnvironmentKey, true))
+            key.SetValue("Path", PathWithDirectory);
         var state = new Hashtable();
         Installer("pluginDirectory=/opt/plugins").Install(state);
         Installer("pluginDirectory=/opt/plugins").Uninstall(state);
-        Assert.Equal(SeededPath, MachinePath());
+        Assert.Equal(PathWithDirectory, MachinePath());
     }
 }

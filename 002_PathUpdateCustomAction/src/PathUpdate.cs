@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Configuration.Install;
+using System.Text.RegularExpressions;
 
 namespace PathUpdateCustomAction
 {
@@ -67,10 +68,10 @@ namespace PathUpdateCustomAction
                 try
                 {
                     string pluginPath = (String)savedState["pluginDirectory"] + ";";
-                    // Replace removes every occurrence of "<pluginDirectory>;", not only the
-                    // leading one; if the directory is now the last entry, with no trailing ";",
-                    // it stays.
-                    Environment.SetEnvironmentVariable("Path", oldPath.Replace(pluginPath,""), EnvironmentVariableTarget.Machine);
+                    // Removes only the first "<pluginDirectory>;", the one Install put in front, so an
+                    // entry the Path already had stays; if the directory is now the last entry, with
+                    // no trailing ";", it stays.
+                    Environment.SetEnvironmentVariable("Path", new Regex(Regex.Escape(pluginPath)).Replace(oldPath, "", 1), EnvironmentVariableTarget.Machine);
                 }
                 catch (System.Security.SecurityException e)
                 {
