@@ -1,6 +1,6 @@
 // Does the installer host's part, as InstallUtil or an MSI does on Windows: loads an assembly,
 // creates each [RunInstaller(true)] Installer in it, sets its Context from the name=value
-// arguments and runs one phase with the state kept in ASSEMBLY.InstallState.
+// arguments and runs one phase with the state kept in ASSEMBLY.InstallState, which install starts anew.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -27,7 +27,7 @@ namespace InstallHost
             string[] parameters = args.Skip(2).ToArray();
             BinaryFormatter formatter = new BinaryFormatter();
             IDictionary state = new Hashtable();
-            if (File.Exists(statePath))
+            if (phase != "install" && File.Exists(statePath))
             {
                 using (FileStream file = File.OpenRead(statePath))
                     state = (IDictionary)formatter.Deserialize(file);
