@@ -78,10 +78,9 @@ namespace InclusionListCustomActions
             // directory was recorded at install.
             if (!string.IsNullOrEmpty((string)savedState["pluginKey"]))
             {
-                RegistryKey baseKey = Registry.LocalMachine;
                 // Only the PluginDirectory value is deleted: the key is shared and keeps its other
                 // values and subkeys, and a key or value that is already gone is left as it is.
-                using (RegistryKey key = baseKey.OpenSubKey(msfRegKey, true))
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(msfRegKey, true))
                     key?.DeleteValue("PluginDirectory", false);
             }
 
