@@ -26,7 +26,7 @@ namespace PathUpdateCustomAction
                     stateSaver.Add("preinstallPath", oldPath);
                     stateSaver.Add("pluginDirectory", pluginDirectory);
                 }
-                catch (System.Security.SecurityException e)
+                catch (System.Security.SecurityException)
                 {
                     throw new InstallException("You have insufficient privileges to alter the system variable PATH");
                 }
@@ -49,7 +49,7 @@ namespace PathUpdateCustomAction
                     // made since Install.
                     Environment.SetEnvironmentVariable("Path", (String) savedState["preinstallPath"], EnvironmentVariableTarget.Machine);
                 }
-                catch (System.Security.SecurityException e)
+                catch (System.Security.SecurityException)
                 {
                     throw new InstallException("You have insufficient privileges to alter the system variable PATH");
                 }
@@ -73,7 +73,7 @@ namespace PathUpdateCustomAction
                     // no trailing ";", it stays.
                     Environment.SetEnvironmentVariable("Path", new Regex(Regex.Escape(pluginPath)).Replace(oldPath, "", 1), EnvironmentVariableTarget.Machine);
                 }
-                catch (System.Security.SecurityException e)
+                catch (System.Security.SecurityException)
                 {
                     throw new InstallException("You have insufficient privileges to alter the system variable PATH");
                 }
